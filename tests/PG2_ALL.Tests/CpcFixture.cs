@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ObvoRo;
+using Xunit;
+
+namespace PG2_ALL.Tests
+{
+    /// <summary>
+    /// Does what the CPC program does: writes Communication.ini, calls Initial() once,
+    /// and plays the four PPCs (bound to 127.0.0.6..9) and the in-material peer (127.0.0.1).
+    /// </summary>
+    public class CpcFixture
+    {
+        public const string SettingsFile = "D:\\\\AOI\\\\Communication.ini";
+        public readonly WelreLix Lix = new WelreLix();
+        public readonly TcpClient[] Ppc = new TcpClient[4];
+        public readonly TcpClient Local;
+        public int RunOnceSide = -1;
+
+        public CpcFixture()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Parse("127.0.0.5"), 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            File.WriteAllText(SettingsFile, "[Setting]\nbUserDefIP=True\nCONTROL_PC=127.0.0.5\nPROCESS_PC1=127.0.0.6\n" +
+                "PROCESS_PC2=127.0.0.7\nPROCESS_PC3=127.0.0.8\nPROCESS_PC4=127.0.0.9\nCpcPort=" + port + "\n");
+
+            Lix.OnRunOnce = side => RunOnceSide = side;
+            Lix.Initial();
+
+            for (int i = 0; i < Ppc.Length; i++)
+            {
+                Ppc[i] = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0." + (6 + i)), 0));
+                Ppc[i].Connect("127.0.0.5", port);
+            }
+            Local = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            Local.Connect("127.0.0.1", port);
+            WaitFor(() => Lix.GetPpcIsConnect(3) && Lix.GetInMaterialIsConnect());
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 15)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Sends one 4103-byte packet: '*', type, length, 4096 data bytes, 13.</summary>
+        public static void Send(TcpClient client, char type, byte[] data)
+        {
+            byte[] packet = new byte[4103];
+            packet[0] = 42;
+            packet[1] = (byte)type;
+            BitConverter.GetBytes(data.Length).CopyTo(packet, 2);
+            data.CopyTo(packet, 6);
+            packet[4102] = 13;
+            client.GetStream().Write(packet, 0, packet.Length);
+        }
+
+        /// <summary>Reads one packet; returns its type, and its data bytes in data.</summary>
+        public static char Receive(TcpClient client, out byte[] data)
+        {
+            byte[] packet = new byte[4103];
+            client.ReceiveTimeout = 5000;
+            for (int n = 0; n < packet.Length;)
+                n += client.GetStream().Read(packet, n, packet.Length - n);
+            data = new byte[4096];
+            Array.Copy(packet, 6, data, 0, 4096);
+            return (char)packet[1];
+        }
+
+        private float ParamCount = 0;
+
+        /// <summary>
+        /// Sends PPC ID a 'C' packet: views line views of perLine views at pitch 2.5, start points
+        /// 10/20 (C side) and 30/40 (S side); multiScan, if given, is the side's [ScanInfo] section.
+        /// </summary>
+        public void SendParam(int id, int views, int perLine = 4, string multiScan = null)
+        {
+            string file = id % 2 == 0 ? "D:\\AOI\\CMultiScan.ini" : "D:\\AOI\\SMultiScan.ini";
+            File.Delete(file);
+            if (multiScan != null)
+                File.WriteAllText(file, "[ScanInfo]\n" + multiScan);
+            WelreLix.ParamStru param = new WelreLix.ParamStru();
+            param.nVView = views;
+            param.nHNum = perLine;
+            param.fUnitHPitch = 2.5f;
+            param.fTable2StartPoint = 10;
+            param.fCCD2StartPoint = 20;
+            param.fTableStartPoint = 30;
+            param.fCCDStartPoint = 40;
+            param.fSubstrateHeight = ++ParamCount;
+            Send(Ppc[id], 'C', ObvoRo.MessageCenter.Constant.StructToBytes(param));
+            WaitFor(() => Lix.GetMontionZHeight(id) == ParamCount);
+        }
+
+        /// <summary>Throws away what earlier tests left unread.</summary>
+        public void Drain()
+        {
+            Thread.Sleep(50);
+            foreach (TcpClient client in new[] { Ppc[0], Ppc[1], Ppc[2], Ppc[3], Local })
+                while (client.Available > 0)
+                    client.GetStream().Read(new byte[client.Available], 0, client.Available);
+        }
+    }
+
+    [CollectionDefinition("Cpc")]
+    public class CpcCollection : ICollectionFixture<CpcFixture>
+    {
+    }
+}
