@@ -15,31 +15,38 @@ namespace PG2_ALL.Tests
     public class CpcFixture
     {
         public const string SettingsFile = "D:\\\\AOI\\\\Communication.ini";
+        public const string LogFile = "cpc.log";
         public readonly WelreLix Lix = new WelreLix();
         public readonly TcpClient[] Ppc = new TcpClient[4];
         public readonly TcpClient Local;
+        public readonly int Port;
         public int RunOnceSide = -1;
 
         public CpcFixture()
         {
             TcpListener probe = new TcpListener(IPAddress.Parse("127.0.0.5"), 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             File.WriteAllText(SettingsFile, "[Setting]\nbUserDefIP=True\nCONTROL_PC=127.0.0.5\nPROCESS_PC1=127.0.0.6\n" +
-                "PROCESS_PC2=127.0.0.7\nPROCESS_PC3=127.0.0.8\nPROCESS_PC4=127.0.0.9\nCpcPort=" + port + "\n");
+                "PROCESS_PC2=127.0.0.7\nPROCESS_PC3=127.0.0.8\nPROCESS_PC4=127.0.0.9\nCpcPort=" + Port + "\n");
 
+            File.Delete(LogFile);
+            Lix.SetLogFileName(LogFile);
             Lix.OnRunOnce = side => RunOnceSide = side;
             Lix.Initial();
 
             for (int i = 0; i < Ppc.Length; i++)
-            {
-                Ppc[i] = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0." + (6 + i)), 0));
-                Ppc[i].Connect("127.0.0.5", port);
-            }
+                ConnectPpc(i);
             Local = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            Local.Connect("127.0.0.1", port);
+            Local.Connect("127.0.0.1", Port);
             WaitFor(() => Lix.GetPpcIsConnect(3) && Lix.GetInMaterialIsConnect());
+        }
+
+        public void ConnectPpc(int id)
+        {
+            Ppc[id] = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0." + (6 + id)), 0));
+            Ppc[id].Connect("127.0.0.5", Port);
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 15)
@@ -74,6 +81,22 @@ namespace PG2_ALL.Tests
             data = new byte[4096];
             Array.Copy(packet, 6, data, 0, 4096);
             return (char)packet[1];
+        }
+
+        /// <summary>Every PPC gets one packet of this type; returns their data.</summary>
+        public byte[][] ReceiveAll(char type)
+        {
+            byte[][] data = new byte[Ppc.Length][];
+            for (int i = 0; i < Ppc.Length; i++)
+                Assert.Equal(type, Receive(Ppc[i], out data[i]));
+            return data;
+        }
+
+        /// <summary>The log file as it is now.</summary>
+        public static string LogText(string file = LogFile)
+        {
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         private float ParamCount = 0;
