@@ -8,16 +8,10 @@ namespace PG2_ALL.Tests
 {
     /// <summary>The CPC commands that every PPC gets and answers.</summary>
     [Collection("Cpc")]
-    public class CommandTests
+    public class CommandTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public CommandTests(CpcFixture fixture)
+        public CommandTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
         }
 
         /// <summary>Every PPC gets type with the SendString payload and cDoJob, if given.</summary>

@@ -11,16 +11,10 @@ using Xunit;
 namespace PG2_ALL.Tests
 {
     [Collection("Cpc")]
-    public class ConnectionTests
+    public class ConnectionTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public ConnectionTests(CpcFixture fixture)
+        public ConnectionTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
         }
 
         private static TcpClient Client(string from, int port)

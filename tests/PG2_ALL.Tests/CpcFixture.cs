@@ -134,6 +134,20 @@ namespace PG2_ALL.Tests
         }
     }
 
+    /// <summary>A test of the shared CPC; it starts with nothing left unread.</summary>
+    public abstract class CpcTest
+    {
+        protected readonly CpcFixture F;
+        protected readonly WelreLix Lix;
+
+        protected CpcTest(CpcFixture fixture)
+        {
+            F = fixture;
+            Lix = fixture.Lix;
+            F.Drain();
+        }
+    }
+
     [CollectionDefinition("Cpc")]
     public class CpcCollection : ICollectionFixture<CpcFixture>
     {

@@ -6,16 +6,10 @@ using Xunit;
 namespace PG2_ALL.Tests
 {
     [Collection("Cpc")]
-    public class InMaterialTests
+    public class InMaterialTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public InMaterialTests(CpcFixture fixture)
+        public InMaterialTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
             Lix.ResetStartInMaterialCheckFlag();
         }
 

@@ -7,27 +7,21 @@ namespace PG2_ALL.Tests
 {
     /// <summary>Start live, the image buffer and run once.</summary>
     [Collection("Cpc")]
-    public class LiveTests
+    public class LiveTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public LiveTests(CpcFixture fixture)
+        public LiveTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
             Lix.SetAutoRun();
             F.ReceiveAll('D');
             Lix.SetResetCount();
             F.ReceiveAll('N');
         }
 
-        private static void SendAoiCommand(int id, CpcFixture f, byte doJob)
+        private void SendAoiCommand(int id, byte doJob)
         {
             byte[] data = new byte[9];
             data[8] = doJob;
-            CpcFixture.Send(f.Ppc[id], '9', data);
+            CpcFixture.Send(F.Ppc[id], '9', data);
         }
 
         [Fact]
@@ -44,7 +38,7 @@ namespace PG2_ALL.Tests
 
             Lix.SetStartLive(1, 0);
             Assert.Equal(1, Lix.CheckImageBufferNum(1, 0));
-            SendAoiCommand(0, F, 6);
+            SendAoiCommand(0, 6);
             CpcFixture.WaitFor(() => Lix.CheckImageBufferNum(1, 0) == 0);
         }
 
@@ -64,8 +58,8 @@ namespace PG2_ALL.Tests
             Assert.Equal(1, Lix.CheckImageBufferNum(2, 0));
             Assert.Equal(0, Lix.CheckImageBufferNum(1, 0));
             Assert.Equal(6, Lix.CheckImageBufferNum(1, 1));
-            SendAoiCommand(1, F, 8);
-            SendAoiCommand(1, F, 6);
+            SendAoiCommand(1, 8);
+            SendAoiCommand(1, 6);
             CpcFixture.WaitFor(() => Lix.CheckImageBufferNum(1, 1) == 5);
             Thread.Sleep(100);
             Assert.Equal(5, Lix.CheckImageBufferNum(1, 1));

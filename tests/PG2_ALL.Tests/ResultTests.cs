@@ -7,16 +7,10 @@ namespace PG2_ALL.Tests
 {
     /// <summary>Inspection results, defect counts and the reset of both.</summary>
     [Collection("Cpc")]
-    public class ResultTests
+    public class ResultTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public ResultTests(CpcFixture fixture)
+        public ResultTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
         }
 
         /// <summary>Sets the pieces per PPC (PcsNumber of the C side) and resets the counts.</summary>

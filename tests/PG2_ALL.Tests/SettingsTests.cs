@@ -5,16 +5,10 @@ using Xunit;
 namespace PG2_ALL.Tests
 {
     [Collection("Cpc")]
-    public class SettingsTests
+    public class SettingsTests : CpcTest
     {
-        private readonly CpcFixture F;
-        private readonly WelreLix Lix;
-
-        public SettingsTests(CpcFixture fixture)
+        public SettingsTests(CpcFixture fixture) : base(fixture)
         {
-            F = fixture;
-            Lix = fixture.Lix;
-            F.Drain();
         }
 
         [Fact]
