@@ -77,7 +77,11 @@ namespace PG2_ALL.Tests
             byte[] packet = new byte[4103];
             client.ReceiveTimeout = 5000;
             for (int n = 0; n < packet.Length;)
-                n += client.GetStream().Read(packet, n, packet.Length - n);
+            {
+                int got = client.GetStream().Read(packet, n, packet.Length - n);
+                Assert.True(got > 0, "connection closed");
+                n += got;
+            }
             data = new byte[4096];
             Array.Copy(packet, 6, data, 0, 4096);
             return (char)packet[1];
