@@ -77,7 +77,12 @@ namespace PG2_ALL.Tests
                 CpcFixture.WaitFor(() => received.Count == 3);
                 CpcFixture.Send(local, '4', new byte[] { 8 });
                 CpcFixture.WaitFor(() => received.Count == 4);
-                Assert.Equal(new[] { "1:1:0:0:0", "10:1:1:0:0", "1:F:0:2:9", "10:4:1:1:8" }, received);
+                byte[] packet = CpcFixture.Packet('G', new byte[] { 7 });
+                ppc.GetStream().Write(packet, 0, 3);
+                Thread.Sleep(200);
+                ppc.GetStream().Write(packet, 3, packet.Length - 3);
+                CpcFixture.WaitFor(() => received.Count == 5);
+                Assert.Equal(new[] { "1:1:0:0:0", "10:1:1:0:0", "1:F:0:2:9", "10:4:1:1:8", "1:G:0:1:7" }, received);
 
                 byte[] data;
                 control.SendData(1, 'I', new byte[] { 65, 66 }, 2);
@@ -87,6 +92,7 @@ namespace PG2_ALL.Tests
                 Assert.Equal('3', CpcFixture.Receive(local, out data));
                 Assert.Equal(67, data[0]);
             }
+            CpcFixture.WaitFor(() => !control.PPC_Connecting[1] && !control.Local_Connecting);
         }
 
         [Fact]
@@ -101,6 +107,7 @@ namespace PG2_ALL.Tests
             CpcFixture.WaitFor(() => CpcFixture.LogText("own.log").Contains("   Cls   Method  text"));
             Assert.StartsWith("Alarm|", CpcFixture.LogText("own.log"));
             Assert.DoesNotContain("Dropped", CpcFixture.LogText("own.log"));
+
         }
     }
 }

@@ -59,8 +59,8 @@ namespace PG2_ALL.Tests
             }
         }
 
-        /// <summary>Sends one 4103-byte packet: '*', type, length, 4096 data bytes, 13.</summary>
-        public static void Send(TcpClient client, char type, byte[] data)
+        /// <summary>One 4103-byte packet: '*', type, length, 4096 data bytes, 13.</summary>
+        public static byte[] Packet(char type, byte[] data)
         {
             byte[] packet = new byte[4103];
             packet[0] = 42;
@@ -68,6 +68,12 @@ namespace PG2_ALL.Tests
             BitConverter.GetBytes(data.Length).CopyTo(packet, 2);
             data.CopyTo(packet, 6);
             packet[4102] = 13;
+            return packet;
+        }
+
+        public static void Send(TcpClient client, char type, byte[] data)
+        {
+            byte[] packet = Packet(type, data);
             client.GetStream().Write(packet, 0, packet.Length);
         }
 

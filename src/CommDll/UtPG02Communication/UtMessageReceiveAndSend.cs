@@ -41,6 +41,7 @@ namespace ObvoRo.MessageCenter
 
         private void ReceiveData()
         {            
+            int nHeld = 0; //bytes of a packet that is not yet whole
             try
             {
                 do
@@ -52,10 +53,10 @@ namespace ObvoRo.MessageCenter
                         int i = 0;
                         if (m_NetStream.CanRead)
                         {
-                            Array.Clear(m_bufRcv, 0, m_bufRcv.Length);
+                            Array.Clear(m_bufRcv, nHeld, m_bufRcv.Length - nHeld);
                             try
                             {
-                                m_NetStream.Read(m_bufRcv, 0, m_bufRcv.Length);
+                                nLength = nHeld + m_NetStream.Read(m_bufRcv, nHeld, m_bufRcv.Length - nHeld);
                             }
                             catch (Exception e)
                             {
@@ -64,7 +65,9 @@ namespace ObvoRo.MessageCenter
                                 CloseConnection();
                             }
 
-                            nLength = m_bufRcv.Length;
+                            if (nLength == nHeld)
+                                CloseConnection();
+
                             i = 0;
                             while (nLength >= m_bufSend.Length)
                             {
@@ -98,6 +101,8 @@ namespace ObvoRo.MessageCenter
                                     nLength--;
                                 }
                             }
+                            Array.Copy(m_bufRcv, i, m_bufRcv, 0, nLength);
+                            nHeld = nLength;
                         }
                         else
                         {
