@@ -96,6 +96,39 @@ namespace PG2_ALL.Tests
         }
 
         [Fact]
+        public void ReconnectFromTheSameAddressReplacesTheOldConnection()
+        {
+            int port = F.Port + 2;
+            int connects = 0;
+            UtMessageControl control = new UtMessageControl("Test", 2);
+            control.SocketCallbackEvent += (index, info, kind) =>
+            {
+                if (info.cType == '1')
+                    Interlocked.Increment(ref connects);
+            };
+            Assert.True(control.SetPpcIp(1, "127.0.0.7"));
+            Assert.True(control.Connect("127.0.0.5", port));
+
+            foreach (string from in new[] { "127.0.0.7", "127.0.0.1" })
+            {
+                connects = 0;
+                using (TcpClient old = Client(from, port))
+                using (TcpClient again = Client(from, port))
+                {
+                    old.ReceiveTimeout = 5000;
+                    Assert.Equal(0, old.GetStream().Read(new byte[1], 0, 1));
+                    CpcFixture.WaitFor(() => connects == 2);
+                    Thread.Sleep(200);
+                    Assert.True(from == "127.0.0.1" ? control.Local_Connecting : control.PPC_Connecting[1]);
+                    byte[] data;
+                    control.SendData(1, 'I', new byte[1], 1);
+                    control.SendDataLocal(0, 'I', new byte[1], 1);
+                    Assert.Equal('I', CpcFixture.Receive(again, out data));
+                }
+            }
+        }
+
+        [Fact]
         public void LogAddWritesTypeNamesAndMessage()
         {
             File.Delete("own.log");

@@ -113,6 +113,11 @@ namespace ObvoRo.MessageCenter
                         {
                             if (IPClient == PpcIp[i])
                             {
+                                if (ReceiveClass[i] != null) //the same PPC again: close its old connection, which the new one replaces
+                                {
+                                    ReceiveClass[i].ClientCloseCallbackEvent = delegate { };
+                                    ReceiveClass[i].CloseConnection();
+                                }
                                 ReceiveClass[i] = new UtMessageReceiveAndSend(i, tmpClient);
                                 ReceiveClass[i].ReceiveCallbackEvent += new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveData);
                                 ReceiveClass[i].ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnect);
@@ -129,6 +134,11 @@ namespace ObvoRo.MessageCenter
                         {
                             if (IPClient == "127.0.0.1")
                             {
+                                if (LocalReceiveClass != null)
+                                {
+                                    LocalReceiveClass.ClientCloseCallbackEvent = delegate { };
+                                    LocalReceiveClass.CloseConnection();
+                                }
                                 LocalReceiveClass = new UtMessageReceiveAndSend(10, tmpClient);
                                 LocalReceiveClass.ReceiveCallbackEvent += new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveDataLocal);
                                 LocalReceiveClass.ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnectLocal);
