@@ -141,6 +141,13 @@ namespace PG2_ALL.Tests
             Assert.StartsWith("Alarm|", CpcFixture.LogText("own.log"));
             Assert.DoesNotContain("Dropped", CpcFixture.LogText("own.log"));
 
+            using (new FileStream("own.log", FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                log.Add(LogType.LogAlarm, "Locked", "", "");
+                Thread.Sleep(200);
+            }
+            log.Add(LogType.LogAlarm, "After", "", "");
+            CpcFixture.WaitFor(() => CpcFixture.LogText("own.log").Contains("After"));
         }
     }
 }

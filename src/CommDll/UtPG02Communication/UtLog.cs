@@ -130,10 +130,17 @@ namespace ObvoRo.CommonDefine
                         lock (LogLock)
                         {
                             string Logs = m_Queue.Dequeue();
-                            using (StreamWriter sw = new StreamWriter(LogFileName, true, System.Text.Encoding.Default))
+                            try
                             {
-                                sw.WriteLine(Logs);
-                                sw.Close();
+                                using (StreamWriter sw = new StreamWriter(LogFileName, true, System.Text.Encoding.Default))
+                                {
+                                    sw.WriteLine(Logs);
+                                    sw.Close();
+                                }
+                            }
+                            catch (Exception)
+                            {
+                                //no file name, or the file is held by another program: this line is not written
                             }
                         }
                     }
