@@ -1396,7 +1396,7 @@ namespace ObvoRo
         /// <returns>第一顆及Strip真正的索引值，其值域為(真正的索引值 - 1)</returns>
         private Int32 CalculateTotalPieceIndex(Int32 ID, Int32 PPCtimes)
         {
-            Int32 unitNum = GlobalVar.ProductInfo.PPCData.nMSScanCPcsNumber;
+            Int32 unitNum = GlobalVar.ProductInfo.PPCData.bMSScanCEnable ? GlobalVar.ProductInfo.PPCData.nMSScanCPcsNumber : 1;
             return ((PPCtimes / unitNum) * (PpcMaxNumber / 2) + ((ID + 2) / 2)) * unitNum - unitNum + 1 + (PPCtimes % unitNum);
         }
         #endregion

@@ -13,10 +13,10 @@ namespace PG2_ALL.Tests
         {
         }
 
-        /// <summary>Sets the pieces per PPC (PcsNumber of the C side) and resets the counts.</summary>
-        private void Start(int pieces)
+        /// <summary>Sets the C side's multi-scan (Enable, PcsNumber: the pieces per PPC) and resets the counts.</summary>
+        private void Start(int pieces, bool multiScan = true)
         {
-            F.SendParam(0, 1, 4, "PcsNumber=" + pieces + "\n");
+            F.SendParam(0, 1, 4, "Enable=" + multiScan + "\nPcsNumber=" + pieces + "\n");
             Lix.SetResetCount();
             F.ReceiveAll('N');
         }
@@ -47,7 +47,7 @@ namespace PG2_ALL.Tests
         [Fact]
         public void ResultsPairThePpcsOfAPieceAndNumberThePieces()
         {
-            Start(1);
+            Start(2, false);
             SendResult(2, 0);
             SendResult(3, 128);
             SendResult(0, 32);
