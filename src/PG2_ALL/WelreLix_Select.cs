@@ -169,7 +169,6 @@ namespace ObvoRo
         public void SetCheckVs(Int32 totalPiece)
         {
             CheckVsDataStru tempSend = new CheckVsDataStru();
-            tempSend.nTotalNum = 0;
             tempSend.nTotalNum = totalPiece;
 
             byte[] data = ByteConvert.StructToBytes(tempSend);
@@ -810,7 +809,7 @@ namespace ObvoRo
         {
             try
             {
-                IPAddress add = new IPAddress(new byte[] { 192, 168, 3, 5 });
+                IPAddress add;
                 if (!IPAddress.TryParse(Ip, out add))
                     return false;
 
@@ -931,8 +930,6 @@ namespace ObvoRo
             if (PpcMaxNumber <= 0)
                 PpcMaxNumber = 1;
 
-            PpcMaxNumber = PpcMaxNumber;
-
             GlobalVar.MessageControl = new UtMessageControl("PPC Message", PpcMaxNumber, 1);
             GlobalVar.LocalMessageControl = new UtMessageControl("Local Message", PpcMaxNumber, 1);
             GlobalVar.ProductInfo = new UtProductInfo(PpcMaxNumber);
@@ -1044,7 +1041,7 @@ namespace ObvoRo
         {
             char order = Convert.ToChar(RMTInfo.cType);
             ParamStru tempParam;
-            SendData tempSend = new SendData();
+            SendData tempSend;
             bool DeFlag;
             CheckDefectNumStru checkDefectNum;
             if (CallBackKind == 0)
@@ -1276,8 +1273,7 @@ namespace ObvoRo
                 switch (order)
                 {
                     case SOCKET_IN_MATEIAL_FEEDBACK:
-                        InMaterialDataSocket inMaterialData = new InMaterialDataSocket();
-                        inMaterialData = (InMaterialDataSocket)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(InMaterialDataSocket));
+                        InMaterialDataSocket inMaterialData = (InMaterialDataSocket)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(InMaterialDataSocket));
 
                         if (inMaterialData.InMaterialTroughNumber > 0)
                         {
@@ -1311,27 +1307,26 @@ namespace ObvoRo
 
         private void SetParameter(Int32 ID, ParamStru data)
         {
-            ParamStru tmpParam = data;
-            GlobalVar.ProductInfo.PPCData.m_State_Height[ID % 2] = tmpParam.fUnitHPitch;
-            GlobalVar.ProductInfo.PPCData.m_State_ViewCount[ID % 2] = tmpParam.nVView;
-            GlobalVar.ProductInfo.PPCData.m_State_ViewLneNum[ID % 2] = tmpParam.nHNum;
-            GlobalVar.ProductInfo.PPCData.m_State_ViewWidth[ID % 2] = tmpParam.CCDActivePixel;
-            GlobalVar.ProductInfo.PPCData.m_State_OverPixel[ID % 2] = tmpParam.nOverPixels;
-            GlobalVar.ProductInfo.PPCData.m_State_CheckWidth[ID % 2] = tmpParam.fCheckWidth;
-            GlobalVar.ProductInfo.PPCData.m_State_ZHeight[ID % 2] = tmpParam.fSubstrateHeight;
+            GlobalVar.ProductInfo.PPCData.m_State_Height[ID % 2] = data.fUnitHPitch;
+            GlobalVar.ProductInfo.PPCData.m_State_ViewCount[ID % 2] = data.nVView;
+            GlobalVar.ProductInfo.PPCData.m_State_ViewLneNum[ID % 2] = data.nHNum;
+            GlobalVar.ProductInfo.PPCData.m_State_ViewWidth[ID % 2] = data.CCDActivePixel;
+            GlobalVar.ProductInfo.PPCData.m_State_OverPixel[ID % 2] = data.nOverPixels;
+            GlobalVar.ProductInfo.PPCData.m_State_CheckWidth[ID % 2] = data.fCheckWidth;
+            GlobalVar.ProductInfo.PPCData.m_State_ZHeight[ID % 2] = data.fSubstrateHeight;
 
             if (ID % 2 == 0)
             {
-                GlobalVar.ProductInfo.PPCData.m_State_XStartPoint[ID % 2] = tmpParam.fTable2StartPoint;
-                GlobalVar.ProductInfo.PPCData.m_State_YStartPoint[ID % 2] = tmpParam.fCCD2StartPoint;
+                GlobalVar.ProductInfo.PPCData.m_State_XStartPoint[ID % 2] = data.fTable2StartPoint;
+                GlobalVar.ProductInfo.PPCData.m_State_YStartPoint[ID % 2] = data.fCCD2StartPoint;
             }
             else
             {
-                GlobalVar.ProductInfo.PPCData.m_State_XStartPoint[ID % 2] = tmpParam.fTableStartPoint;
-                GlobalVar.ProductInfo.PPCData.m_State_YStartPoint[ID % 2] = tmpParam.fCCDStartPoint;
+                GlobalVar.ProductInfo.PPCData.m_State_XStartPoint[ID % 2] = data.fTableStartPoint;
+                GlobalVar.ProductInfo.PPCData.m_State_YStartPoint[ID % 2] = data.fCCDStartPoint;
             }
 
-            GlobalVar.ProductInfo.PPCData.m_Pixelmm[ID % 2] = tmpParam.fPixelmm;
+            GlobalVar.ProductInfo.PPCData.m_Pixelmm[ID % 2] = data.fPixelmm;
 
             SetMutliscanTable(ID);
 

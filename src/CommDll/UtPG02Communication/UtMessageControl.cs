@@ -50,10 +50,6 @@ namespace ObvoRo.MessageCenter
 
             try
             {
-                byte[] BufferIP = { 192, 168, 3, 0 };
-                BufferIP[3] = (byte)(PpcIpStart + ID);
-                IPAddress TestIP = new IPAddress(BufferIP);
-
                 IPAddress ClientIP;
                 if (IPAddress.TryParse(Ip, out ClientIP))
                 {

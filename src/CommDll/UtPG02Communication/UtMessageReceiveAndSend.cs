@@ -152,12 +152,9 @@ namespace ObvoRo.MessageCenter
             i += Package.pDataBuf.Length;
             Array.Copy(BitConverter.GetBytes(Package.cEndByte), 0, m_bufSend, i, 1);
 
-            TcpClient tmpClient = new TcpClient();
-            tmpClient = Client;
-
             try
             {
-                m_NetStream = tmpClient.GetStream();
+                m_NetStream = Client.GetStream();
                 if (m_NetStream.CanWrite)
                 {
                     m_NetStream.Write(m_bufSend, 0, m_bufSend.Length);
