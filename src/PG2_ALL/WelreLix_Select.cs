@@ -77,10 +77,10 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(mode.ToString().Trim()).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 51;
+            tempSend.cDoJob = (byte)RemoteConstant.SOCKET_StartInMaterial;
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
-            GlobalVar.LocalMessageControl.SendDataLocal(0, (char)'3', data, data.Length);
+            GlobalVar.LocalMessageControl.SendDataLocal(0, RemoteConstant.SOCKET_StartInMaterial, data, data.Length);
         }
 
         public List<InMaterialData> GetInMaterialDataResult()
@@ -119,12 +119,12 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(Code).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 150;              /*!< 設定傳送工作指令 */
+            tempSend.cDoJob = (byte)SOCKET_2DCODE_NUM;              /*!< 設定傳送工作指令 */
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
             for (int i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_2DCODE_NUM, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_2DCODE_NUM, data, data.Length);
             }
         }
 
@@ -175,7 +175,7 @@ namespace ObvoRo
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_CHECK_VS, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_CHECK_VS, data, data.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_CheckVs To PPC:" + (i + 1) + " totalPiece:" + totalPiece);
             }
         }
@@ -194,7 +194,7 @@ namespace ObvoRo
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_SEND_VS_FILE, new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, SOCKET_SEND_VS_FILE, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SendVSFile To PPC:" + (i + 1));
             }
         }
@@ -253,7 +253,7 @@ namespace ObvoRo
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_AUTO_RUN, new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, SOCKET_AUTO_RUN, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_AutoRun To PPC:" + (i + 1));
             }
         }
@@ -303,7 +303,7 @@ namespace ObvoRo
             Int32 nID = (_Piece - 1) % (PpcMaxNumber / 2) * 2 + _Side;
 
             _StartLiveOKFlag[nID] = false;
-            GlobalVar.MessageControl.SendData(nID, (char)SOCKET_START_LIVE, new byte[1], 1);
+            GlobalVar.MessageControl.SendData(nID, SOCKET_START_LIVE, new byte[1], 1);
             GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_StartLive To PPC:" + (nID + 1));
 
             if (bNoCountBuffer) return;
@@ -383,12 +383,12 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(RecipeName).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 73;              /*!< 設定傳送工作指令 */
+            tempSend.cDoJob = (byte)SOCKET_LOAD_FILE;              /*!< 設定傳送工作指令 */
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_LOAD_FILE, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_LOAD_FILE, data, data.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_LoadFile To PPC:" + (i + 1) + " RecipeName:" + RecipeName);
             }
         }
@@ -447,12 +447,12 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(RecipeName).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 72;              /*!< 設定傳送工作指令 */
+            tempSend.cDoJob = (byte)SOCKET_SAVE_FILE;              /*!< 設定傳送工作指令 */
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_SAVE_FILE, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_SAVE_FILE, data, data.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SaveFile To PPC:" + (i + 1) + " RecipeName:" + RecipeName);
             }
         }
@@ -511,12 +511,12 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(RecipeName).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 74;              /*!< 設定傳送工作指令 */
+            tempSend.cDoJob = (byte)SOCKET_DELETE_FILE;              /*!< 設定傳送工作指令 */
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_DELETE_FILE, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_DELETE_FILE, data, data.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_DeleteFile To PPC:" + (i + 1) + " RecipeName:" + RecipeName);
             }
         }
@@ -573,12 +573,12 @@ namespace ObvoRo
             SendString tempSend;
             tempSend.sData = new byte[40];
             MyString.ToASCIIByteArray(VSName).CopyTo(tempSend.sData, 0);
-            tempSend.cDoJob = 75;              /*!< 設定傳送工作指令 */
+            tempSend.cDoJob = (byte)SOCKET_SEND_VS_NAME_FILE;              /*!< 設定傳送工作指令 */
             byte[] data = ByteConvert.StructToBytes(tempSend);
 
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_SEND_VS_NAME_FILE, data, data.Length);
+                GlobalVar.MessageControl.SendData(i, SOCKET_SEND_VS_NAME_FILE, data, data.Length);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_SendVSName To PPC:" + (i + 1) + "VSName: " + VSName);
             }
         }
@@ -597,7 +597,7 @@ namespace ObvoRo
                 iBackStarLiveTimes = 0;
 
                 _iPPCImageBuffer[i] = 0;
-                GlobalVar.MessageControl.SendData(i, (char)SOCKET_RESET_COUNT, new byte[1], 1);
+                GlobalVar.MessageControl.SendData(i, SOCKET_RESET_COUNT, new byte[1], 1);
                 GlobalVar.DebugMsg.Add(LogType.LogPPCSocket, "", "", "Send SOCKET_ResetCount To PPC:");
 
                 for (Int32 j = 0; j < MaxStripNum; j++)
@@ -1115,7 +1115,7 @@ namespace ObvoRo
 
                         tempSend = (SendData)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(SendData));
 
-                        if (tempSend.cDoJob == 6)
+                        if (tempSend.cDoJob == RemoteConstant.SOCKET_AOI_GRAB_NEXT_ONE)
                         {
                             _iPPCImageBuffer[ID]--;
                         }

@@ -119,7 +119,7 @@ namespace ObvoRo.MessageCenter
                                 ReceiveClass[i].ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnect);
                                 PPC_Connecting[i] = true;
 
-                                SendMainFormPPCConnect(i, (byte)'1');
+                                SendMainFormPPCConnect(i, (byte)RemoteConstant.SOCKET_CONNECT);
 
                                 _isClientIP = true;
                                 break;
@@ -140,7 +140,7 @@ namespace ObvoRo.MessageCenter
                                 LocalReceiveClass.ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnectLocal);
                                 Local_Connecting = true;
 
-                                SendMainFormPPCConnectLocal(10, (byte)'1');
+                                SendMainFormPPCConnectLocal(10, (byte)RemoteConstant.SOCKET_CONNECT);
 
                                 _isClientIP = true;
                             }
@@ -168,7 +168,7 @@ namespace ObvoRo.MessageCenter
                 SocketCallbackEvent(Index, RMTInfo);
             }
 
-            if (RMTInfo.cType == '0')
+            if (RMTInfo.cType == RemoteConstant.SOCKET_DISCONNECT)
             {
                 CloseConnect(Index);
             }
@@ -180,7 +180,7 @@ namespace ObvoRo.MessageCenter
                 SocketCallbackEvent(Index, RMTInfo, CallBackKindLocal);
             }
 
-            if (RMTInfo.cType == '0')
+            if (RMTInfo.cType == RemoteConstant.SOCKET_DISCONNECT)
             {
                 CloseConnectLocal(Index);
             }
@@ -219,7 +219,7 @@ namespace ObvoRo.MessageCenter
 
         private void OnCloseConnect(int CloseID)
         {
-            SendMainFormPPCConnect(CloseID, (byte)'0');
+            SendMainFormPPCConnect(CloseID, (byte)RemoteConstant.SOCKET_DISCONNECT);
             PPC_Connecting[CloseID] = false;
             Common.DebugMsg.Add(LogType.LogPPCSocket, "", "OnCloseConnect", "Detect ID: " + CloseID.ToString() + " disconnect");
             Common.DebugMsg.Add(LogType.LogPPCSocket, "", "OnCloseConnect", "Disconnect IP: " + ReceiveClass[CloseID].IP);
@@ -234,7 +234,7 @@ namespace ObvoRo.MessageCenter
 
         private void OnCloseConnectLocal(int CloseID)
         {
-            SendMainFormPPCConnectLocal(CloseID, (byte)'0');
+            SendMainFormPPCConnectLocal(CloseID, (byte)RemoteConstant.SOCKET_DISCONNECT);
             Local_Connecting = false;
             LocalReceiveClass = null;
         }
