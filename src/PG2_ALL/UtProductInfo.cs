@@ -22,7 +22,7 @@ namespace UTModule
             public float[] m_State_YStartPoint = new float[2];
             public float[] m_Pixelmm = new float[2];
             public Int32[] m_State_ViewCount = new Int32[2];
-            public Int32[] m_State_ViewLneNum = new Int32[2];
+            public Int32[] m_State_ViewLineNum = new Int32[2];
             public Int32[] m_State_ViewWidth = new Int32[2];
             public Int32[] m_State_OverPixel = new Int32[2];
 
@@ -50,7 +50,7 @@ namespace UTModule
             {
                 bool enable = (Side == 0) ? bMSScanCEnable : bMSScanSEnable;
                 if (!enable)
-                    return Get_AutoRun_Table_Start(Side) + m_State_ViewLneNum[Side] * m_State_Height[Side];
+                    return Get_AutoRun_Table_Start(Side) + m_State_ViewLineNum[Side] * m_State_Height[Side];
 
                 Int32 regions = (Side == 0) ? nMSScanCTripRegions : nMSScanSTripRegions;
                 float height = (Side == 0) ? fMSScanCHeight : fMSScanSHeight;

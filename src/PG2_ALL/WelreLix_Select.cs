@@ -310,8 +310,8 @@ namespace ObvoRo
 
             if ((nID % 2) == 0)
             {
-                iTopStarLiveTimes = iTopStarLiveTimes + 1;
-                if (iTopStarLiveTimes >= GlobalVar.FlowController.Data.Port1_ScanNumber)
+                iTopStartLiveTimes = iTopStartLiveTimes + 1;
+                if (iTopStartLiveTimes >= GlobalVar.FlowController.Data.Port1_ScanNumber)
                 {
                     if (GlobalVar.ProductInfo.PPCData.bMSScanCEnable == true)
                     {
@@ -322,13 +322,13 @@ namespace ObvoRo
                         _iPPCImageBuffer[nID] = _iPPCImageBuffer[nID] + 1;
                     }
 
-                    iTopStarLiveTimes = 0;
+                    iTopStartLiveTimes = 0;
                 }
             }
             else
             {
-                iBackStarLiveTimes = iBackStarLiveTimes + 1;
-                if (iBackStarLiveTimes >= GlobalVar.FlowController.Data.Port2_ScanNumber)
+                iBackStartLiveTimes = iBackStartLiveTimes + 1;
+                if (iBackStartLiveTimes >= GlobalVar.FlowController.Data.Port2_ScanNumber)
                 {
                     if (GlobalVar.ProductInfo.PPCData.bMSScanSEnable == true)
                     {
@@ -339,7 +339,7 @@ namespace ObvoRo
                         _iPPCImageBuffer[nID] = _iPPCImageBuffer[nID] + 1;
                     }
 
-                    iBackStarLiveTimes = 0;
+                    iBackStartLiveTimes = 0;
                 }
             }
         }
@@ -593,8 +593,8 @@ namespace ObvoRo
         {
             for (Int32 i = 0; i < PpcMaxNumber; i++)
             {
-                iTopStarLiveTimes = 0;
-                iBackStarLiveTimes = 0;
+                iTopStartLiveTimes = 0;
+                iBackStartLiveTimes = 0;
 
                 _iPPCImageBuffer[i] = 0;
                 GlobalVar.MessageControl.SendData(i, SOCKET_RESET_COUNT, new byte[1], 1);
@@ -855,7 +855,7 @@ namespace ObvoRo
 
         #region "Private Member"
 
-        private Boolean[] _PPCConnent;
+        private Boolean[] _PPCConnect;
         private Boolean[] _SendVSFileStatic;
         private Boolean[] _TwoDCodeNumFlag;
         private Boolean[] _CheckDFNFlag;
@@ -896,8 +896,8 @@ namespace ObvoRo
         private List<InMaterialData> _InMaterialDataResult = new List<InMaterialData>();//入出料數據
         private Boolean _StartInMaterialCheckFlag = false;//開始入出料是否有料檢查的flag
 
-        Int32 iTopStarLiveTimes = 0;
-        Int32 iBackStarLiveTimes = 0;
+        Int32 iTopStartLiveTimes = 0;
+        Int32 iBackStartLiveTimes = 0;
 
         private Boolean DisableLocalMessage = false;
 
@@ -918,7 +918,7 @@ namespace ObvoRo
         #endregion
 
 
-        #region "Funciton"
+        #region "Function"
 
         /// <summary>
         /// Initial DLL Param
@@ -1272,7 +1272,7 @@ namespace ObvoRo
             {
                 switch (order)
                 {
-                    case SOCKET_IN_MATEIAL_FEEDBACK:
+                    case SOCKET_IN_MATERIAL_FEEDBACK:
                         InMaterialDataSocket inMaterialData = (InMaterialDataSocket)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(InMaterialDataSocket));
 
                         if (inMaterialData.InMaterialTroughNumber > 0)
@@ -1309,7 +1309,7 @@ namespace ObvoRo
         {
             GlobalVar.ProductInfo.PPCData.m_State_Height[ID % 2] = data.fUnitHPitch;
             GlobalVar.ProductInfo.PPCData.m_State_ViewCount[ID % 2] = data.nVView;
-            GlobalVar.ProductInfo.PPCData.m_State_ViewLneNum[ID % 2] = data.nHNum;
+            GlobalVar.ProductInfo.PPCData.m_State_ViewLineNum[ID % 2] = data.nHNum;
             GlobalVar.ProductInfo.PPCData.m_State_ViewWidth[ID % 2] = data.CCDActivePixel;
             GlobalVar.ProductInfo.PPCData.m_State_OverPixel[ID % 2] = data.nOverPixels;
             GlobalVar.ProductInfo.PPCData.m_State_CheckWidth[ID % 2] = data.fCheckWidth;
@@ -1328,7 +1328,7 @@ namespace ObvoRo
 
             GlobalVar.ProductInfo.PPCData.m_Pixelmm[ID % 2] = data.fPixelmm;
 
-            SetMutliscanTable(ID);
+            SetMultiScanTable(ID);
 
             if (ID % 2 == 0)
             {
@@ -1353,7 +1353,7 @@ namespace ObvoRo
         }
 
 
-        private void SetMutliscanTable(Int32 nID)
+        private void SetMultiScanTable(Int32 nID)
         {
             string tempFilePath;
             IniFile multiScan;
@@ -1397,7 +1397,7 @@ namespace ObvoRo
         #endregion
 
 
-        #region "ByteAndStrucit Convert"
+        #region "Byte And Struct Convert"
 
         private class ByteConvert
         {
@@ -1419,14 +1419,14 @@ namespace ObvoRo
             }
 
 
-            public static object BytesToStruct(byte[] bytes, Type strcutType)
+            public static object BytesToStruct(byte[] bytes, Type structType)
             {
-                Int32 size = Marshal.SizeOf(strcutType);
+                Int32 size = Marshal.SizeOf(structType);
                 IntPtr buffer = Marshal.AllocHGlobal(size);
                 try
                 {
                     Marshal.Copy(bytes, 0, buffer, size);
-                    return Marshal.PtrToStructure(buffer, strcutType);
+                    return Marshal.PtrToStructure(buffer, structType);
                 }
                 finally
                 {
@@ -1755,7 +1755,7 @@ namespace ObvoRo
         /// <summary>
         /// Socket 傳送/返回 Command 陣列定義
         /// </summary>
-        const char SOCKET_IN_MATEIAL_FEEDBACK = '4';                      /*!< PC Send To PPC, String 0~39        */
+        const char SOCKET_IN_MATERIAL_FEEDBACK = '4';                     /*!< PC Send To PPC, String 0~39        */
         const char SOCKET_SEND_PARAM = 'C';                               /*!< PPC Send To PC, int 0 ~39          */
         const char SOCKET_DISCONNECT = '0';                               /*!< PPC Send To PC, None               */
         const char SOCKET_CONNECT = '1';                                  /*!< PPC Send To PC, None               */
