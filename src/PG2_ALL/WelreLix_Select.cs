@@ -1123,17 +1123,17 @@ namespace ObvoRo
 
                     case SOCKET_INSPECT_RESULT:
                         {
-                            if ((ID) == 0)
+                            if (ID == 0)
                             {
                                 m_ErrorResult[0, iPPC1Times] = true;
                                 m_ErrorPPCNum[0, iPPC1Times] = RMTInfo.pDataBuf[6];
                             }
-                            else if ((ID) == 1)
+                            else if (ID == 1)
                             {
                                 m_ErrorResult[1, iPPC2Times] = true;
                                 m_ErrorPPCNum[1, iPPC2Times] = RMTInfo.pDataBuf[6];
                             }
-                            else if ((ID) == 2)
+                            else if (ID == 2)
                             {
                                 m_ErrorResult[2, iPPC3Times] = true;
                                 m_ErrorPPCNum[2, iPPC3Times] = RMTInfo.pDataBuf[6];
@@ -1242,17 +1242,17 @@ namespace ObvoRo
                         {
                             checkDefectNum = (CheckDefectNumStru)ByteConvert.BytesToStruct(RMTInfo.pDataBuf, typeof(CheckDefectNumStru));
 
-                            if ((ID) == 0)
+                            if (ID == 0)
                             {
                                 PortDefectNum[ID] = checkDefectNum.defectcount;
                                 iSumDefectNum = iSumDefectNum + PortDefectNum[ID];
                             }
-                            else if ((ID) == 1)
+                            else if (ID == 1)
                             {
                                 PortDefectNum[ID] = checkDefectNum.defectcount;
                                 iSumDefectNum = iSumDefectNum + PortDefectNum[ID];
                             }
-                            else if ((ID) == 2)
+                            else if (ID == 2)
                             {
                                 PortDefectNum[ID] = checkDefectNum.defectcount;
                                 iSumDefectNum = iSumDefectNum + PortDefectNum[ID];
@@ -1482,7 +1482,7 @@ namespace ObvoRo
                     tmplen = MyString.Length(bufstr) - tmpstridx + 1;
                 }
 
-                tempstr = System.Text.Encoding.GetEncoding(950).GetString(b1, tmpstridx - 1, tmplen); ;
+                tempstr = System.Text.Encoding.GetEncoding(950).GetString(b1, tmpstridx - 1, tmplen);
 
                 return tempstr;
             }
@@ -1607,26 +1607,22 @@ namespace ObvoRo
 
             public static string FromASCIIByteArray(byte[] _bytes)
             {
-                ASCIIEncoding aa = new ASCIIEncoding();
-                return aa.GetString(_bytes);
+                return new ASCIIEncoding().GetString(_bytes);
             }
 
             public static string FromUnicodeByteArray(byte[] _bytes)
             {
-                UnicodeEncoding aa = new UnicodeEncoding();
-                return aa.GetString(_bytes);
+                return new UnicodeEncoding().GetString(_bytes);
             }
 
             public static byte[] ToASCIIByteArray(string str)
             {
-                ASCIIEncoding aa = new ASCIIEncoding();
-                return aa.GetBytes(str);
+                return new ASCIIEncoding().GetBytes(str);
             }
 
             public static byte[] ToUnicodedByteArray(string str)
             {
-                UnicodeEncoding aa = new UnicodeEncoding();
-                return aa.GetBytes(str);
+                return new UnicodeEncoding().GetBytes(str);
             }
 
             public static bool IsLike(string _ptn, string _match)

@@ -68,7 +68,6 @@ namespace ObvoRo.MessageCenter
                             if (nLength == nHeld)
                                 CloseConnection();
 
-                            i = 0;
                             while (nLength >= m_bufSend.Length)
                             {
                                 if (i >= m_bufRcv.Length - 1)
