@@ -109,11 +109,7 @@ namespace ObvoRo.MessageCenter
                         {
                             if (IPClient == PpcIp[i])
                             {
-                                if (ReceiveClass[i] != null) //the same PPC again: close its old connection, which the new one replaces
-                                {
-                                    ReceiveClass[i].ClientCloseCallbackEvent = delegate { };
-                                    ReceiveClass[i].CloseConnection();
-                                }
+                                CloseReplacedConnection(ReceiveClass[i]);
                                 ReceiveClass[i] = new UtMessageReceiveAndSend(i, tmpClient);
                                 ReceiveClass[i].ReceiveCallbackEvent += new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveData);
                                 ReceiveClass[i].ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnect);
@@ -130,11 +126,7 @@ namespace ObvoRo.MessageCenter
                         {
                             if (IPClient == "127.0.0.1")
                             {
-                                if (LocalReceiveClass != null)
-                                {
-                                    LocalReceiveClass.ClientCloseCallbackEvent = delegate { };
-                                    LocalReceiveClass.CloseConnection();
-                                }
+                                CloseReplacedConnection(LocalReceiveClass);
                                 LocalReceiveClass = new UtMessageReceiveAndSend(10, tmpClient);
                                 LocalReceiveClass.ReceiveCallbackEvent += new UtMessageReceiveAndSend.ReceiveCallbackHandler(OnReceiveDataLocal);
                                 LocalReceiveClass.ClientCloseCallbackEvent += new UtMessageReceiveAndSend.ClientCloseCallbackHandler(OnCloseConnectLocal);
@@ -230,6 +222,18 @@ namespace ObvoRo.MessageCenter
         {
             Thread.Sleep(10000);
             LocalReceiveClass.CloseConnection();
+        }
+
+        /// <summary>
+        /// 同一IP再次連線：關閉舊連線，不呼叫其關閉Callback，以免清掉取代它的新連線
+        /// </summary>
+        private void CloseReplacedConnection(UtMessageReceiveAndSend OldClass)
+        {
+            if (OldClass != null)
+            {
+                OldClass.ClientCloseCallbackEvent = delegate { };
+                OldClass.CloseConnection();
+            }
         }
 
         private void OnCloseConnectLocal(int CloseID)
